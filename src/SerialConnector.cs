@@ -101,11 +101,11 @@ namespace ConnectorTool
         /// <param name="buadrate">波特率</param>
         public bool OpenPort(string Portname, int buadrate)
         {
-            Myport.BaudRate = buadrate;
-            Myport.PortName = Portname;
             try
             {
                 if (Myport.IsOpen) Myport.Close();
+                Myport.BaudRate = buadrate;
+                Myport.PortName = Portname;
                 Myport.Open();
                 return true;
             }
