@@ -51,12 +51,12 @@ namespace ConnectorTool
         }
         public void NetClose()
         {
-            myNetworkStream.Close();
-            m_Net.Close();
+            if (myNetworkStream != null) myNetworkStream.Close();
+            if (m_Net != null) m_Net.Close();
         }
         public int DataAvailable()
         {
-            return m_Net.Available;
+            return (m_Net != null) ? m_Net.Available : 0;
         }
         
         public bool SendData(byte[] cmd, int offset, int Length)
@@ -77,7 +77,7 @@ namespace ConnectorTool
             int result = 0;
             try
             {
-                System.Array.Clear(recieve, 0, Length);
+                System.Array.Clear(recieve, offset, Length);
                 result = myNetworkStream.Read(recieve, offset, Length);
                 return result;
             }

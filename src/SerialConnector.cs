@@ -164,7 +164,7 @@ namespace ConnectorTool
         {
             try
             {
-                System.Array.Clear(buf, 0, Len);
+                System.Array.Clear(buf, offset, Len);
                 int result = Myport.Read(buf, offset, Len);
                 return result;
             }

@@ -63,10 +63,13 @@ namespace ConnectorTool.Tests
         }
 
         [Fact]
-        public void NetConnect_NothingListening_ReturnsFalse()
+        public void NetConnect_NothingListening_ReturnsFalse_NetCloseAndDataAvailableStillWork()
         {
+            Assert.Equal(0, _Connector.DataAvailable());
+            _Connector.NetClose();
             _Listener.Stop();
             Assert.False(_Connector.NetConnect(IPAddress.Loopback, ListenPort));
+            _Connector.NetClose();
             Assert.False(_Connector.NetConnect(new IPEndPoint(IPAddress.Loopback, ListenPort)));
         }
 
@@ -94,6 +97,10 @@ namespace ConnectorTool.Tests
             ServerSend("c");
             Assert.Equal(1, _Connector.ReadData_NC(buf, 3, 2));
             Assert.Equal("ab\0cz", Encoding.ASCII.GetString(buf));
+
+            ServerSend("d");
+            Assert.Equal(1, _Connector.ReadData(buf, 1, 3));
+            Assert.Equal("ad\0\0z", Encoding.ASCII.GetString(buf));
 
             Assert.Equal(0, _Connector.ReadData(buf, 0, 4));
         }

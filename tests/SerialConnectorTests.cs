@@ -100,6 +100,11 @@ namespace ConnectorTool.Tests
                 Assert.Equal(1, connector.ReadData_NC(buf, 3, 2));
                 Assert.Equal("ab\0cz", Encoding.ASCII.GetString(buf));
 
+                pair.Device.Write("d");
+                PtyPair.Wait(() => connector.GetReadBufferNum == 1);
+                Assert.Equal(1, connector.ReadData(buf, 1, 3));
+                Assert.Equal("ad\0\0z", Encoding.ASCII.GetString(buf));
+
                 Assert.Equal(0, connector.ReadData(buf, 0, 4));
                 Assert.Equal(-1, connector.ReadData_NC(buf, 0, 4));
             }
