@@ -74,12 +74,10 @@ namespace ConnectorTool
 
         public int ReadData(byte[] recieve, int offset, int Length)
         {
-            int result = 0;
             try
             {
                 System.Array.Clear(recieve, offset, Length);
-                result = myNetworkStream.Read(recieve, offset, Length);
-                return result;
+                return myNetworkStream.Read(recieve, offset, Length);
             }
             catch
             {
@@ -89,11 +87,9 @@ namespace ConnectorTool
         }
         public int ReadData_NC(byte[] recieve, int offset, int Length)
         {
-            int result = 0;
             try
             {
-                result = myNetworkStream.Read(recieve, offset, Length);
-                return result;
+                return myNetworkStream.Read(recieve, offset, Length);
             }
             catch
             {

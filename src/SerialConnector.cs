@@ -165,8 +165,7 @@ namespace ConnectorTool
             try
             {
                 System.Array.Clear(buf, offset, Len);
-                int result = Myport.Read(buf, offset, Len);
-                return result;
+                return Myport.Read(buf, offset, Len);
             }
             catch
             {
@@ -179,8 +178,7 @@ namespace ConnectorTool
         {
             try
             {
-                int result = Myport.Read(buf, offset, Len);
-                return result;
+                return Myport.Read(buf, offset, Len);
             }
             catch
             {
